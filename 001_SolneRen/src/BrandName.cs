@@ -1,0 +1,7 @@
+using System.Management;
+using Microsoft.Win32;
+
+namespace SolneRen
+{
+    public enum BrandName { ALRIRIO, GATEWAY, TELMETIX, PELRAVO }
+}

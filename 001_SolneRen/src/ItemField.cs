@@ -1,0 +1,26 @@
+using System.Security.Cryptography;
+using System.Security.Cryptography.X509Certificates;
+
+namespace SolneRen
+{
+    public enum ItemField
+    {
+        TYPE,
+        VERSION,
+        DOWNLOAD_PATH,
+        FILE_SIZE,
+        REBOOT,
+        CLASS,
+        DISPLAY_NAME,
+        INSTALL_COMMAND,
+        TMP,
+        DESCRIPTION,
+        CURRENT_USER,
+        LOCAL_PATH,
+        STATUS,
+        GUID,
+        ACTION,
+        PRIORITY,
+        SNRANGE
+    }
+}
