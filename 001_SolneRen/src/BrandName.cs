@@ -3,5 +3,5 @@ using Microsoft.Win32;
 
 namespace SolneRen
 {
-    public enum BrandName { ALRIRIO, GATEWAY, TELMETIX, PELRAVO }
+    public enum BrandName { ALRIRIO, GATEWAY, CALMELIXBELL, PELRAVO }
 }

@@ -176,7 +176,7 @@ namespace FixpackDataCollector
                 // A nonzero return from PostData is treated as failure, and strResult then carries
                 // the reason. Exceptions are turned into a reason too, so the caller only has to
                 // check for an empty string.
-                int iRet = AlririoHTTP.PostData(WSSERVER.AbsoluteUri, dataBytes, ref strResult);
+                int iRet = AlririoHTTP.PostData(WSSERVER.AbsoluteUri, dataBytes, out strResult);
                 if (iRet != 0) 
                 {
                     return strResult;

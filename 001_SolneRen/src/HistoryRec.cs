@@ -1,0 +1,7 @@
+namespace SolneRen
+{
+    class HistoryRec
+    {
+        public string[] m_saNodeInfo;
+    }
+}
