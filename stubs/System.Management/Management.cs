@@ -32,9 +32,10 @@ namespace System.Management
             string keyValue = path.Substring(path.IndexOf('=') + 1).Trim('"', '\'');
             foreach (XmlElement instance in Repository.Instances(className))
             {
-                if (string.Equals(new PropertyDataCollection(instance)[keyName].Value as string, keyValue, StringComparison.OrdinalIgnoreCase))
+                PropertyDataCollection candidate = new PropertyDataCollection(instance);
+                if (string.Equals(candidate[keyName].Value as string, keyValue, StringComparison.OrdinalIgnoreCase))
                 {
-                    properties = new PropertyDataCollection(instance);
+                    properties = candidate;
                     return;
                 }
             }
