@@ -1,9 +1,10 @@
 #!/usr/bin/env python3
 """Stand-in for the update and telemetry servers, on a loopback port; the code reaches it through
 the proxy setting. GET serves the file at the URL's path under CONTENT with the header ALURC: 0
-(for NAME it sends a stored NAME.gz with Content-Encoding: gzip), 404 where there is none. POST
-stores each body received in OUTPUT and answers ALURC: 0. Each request's method, URL, SN and
-Alririo headers go to OUTPUT/NNNN.headers, a POST's body to OUTPUT/NNNN.body.
+(for NAME it sends a stored NAME.gz with Content-Encoding: gzip, and the code in a stored NAME.alurc
+instead of 0), 404 where there is none. POST stores each body received in OUTPUT and answers
+ALURC: 0. Each request's method, URL, SN and Alririo headers go to OUTPUT/NNNN.headers, a POST's
+body to OUTPUT/NNNN.body.
 Usage: server.py PORT CONTENT OUTPUT (port 0 takes a free one); prints "port N" when listening."""
 import os
 import sys
@@ -40,6 +41,9 @@ class Handler(BaseHTTPRequestHandler):
         self.record()
         path = os.path.join(content, unquote(urlsplit(self.path).path).lstrip("/"))
         headers = [("ALURC", "0")]
+        if os.path.isfile(path + ".alurc"):
+            with open(path + ".alurc") as f:
+                headers = [("ALURC", f.read().strip())]
         if os.path.isfile(path + ".gz"):
             path += ".gz"
             headers.append(("Content-Encoding", "gzip"))

@@ -1,10 +1,11 @@
 #!/usr/bin/env bash
 # Runs a program of this repository under Mono on the stand-in machine, laid out in a scratch
 # folder (STANDIN, default .standin at the root): the registry seed, the WMI repository, a Program
-# Files folder with ALU_Config.xml (plus a row for this machine's OS version), the updater's INI in
-# the brand's data folder, and the server stand-in on loopback port SERVER_PORT (default 8642),
-# started unless it runs. The program runs in the folder holding ALU_Config.xml, in the language
-# STANDIN_LANG (a POSIX locale, default en_US.UTF-8).
+# Files folder with ALU_Config.xml (plus a row for this machine's OS version) that the registry names
+# as the updater's install folder, the updater's INI in the brand's data folder, and the server
+# stand-in on loopback port SERVER_PORT (default 8642), started unless it runs. The program runs in
+# the folder holding ALU_Config.xml, in the language STANDIN_LANG (a POSIX locale, default
+# en_US.UTF-8).
 # Usage: stubs/standin.sh PROGRAM.exe ARGS...   Requests received: $STANDIN/received
 set -euo pipefail
 here=$(cd "$(dirname "$0")" && pwd)
@@ -26,6 +27,7 @@ reg "software/microsoft/windows/currentversion/uninstall/{ee171732-beb4-4576-887
 
 config="$machine/Program Files/Alririo/Alririo Updater"
 mkdir -p "$config"
+reg "software/alririo/live updater" InstalledPath "$config"
 sed "s|</OSMapping_VistaHigher>|  <OS MajorMinor=\"$(uname -r | cut -d. -f1,2)\" Type=\"64\" SKU=\"48\">W10P64</OS>\n  </OSMapping_VistaHigher>|" \
     "$top/001_SolneRen/ALU_Config.xml" > "$config/ALU_Config.xml"
 

@@ -59,11 +59,17 @@ namespace SolneRen.Tests
             string name = string.Format("ServerInfo/DE/{0}/{0}_{1}_DE.xml", StandInMachine.Model, StandInMachine.OSCode);
             Serve(name, Encoding.UTF8.GetBytes(List));
 
+            // The OS code comes from the install folder's ALU_Config.xml, wherever the caller runs:
+            // without the updater's key that folder lies below the current one, as in Program Files.
             string err;
+            Environment.CurrentDirectory = machine.ProgramFiles;
             Assert.Equal(List, AlririoHTTP.GetXmlData(out err));
             Assert.Equal("", err);
+            machine.SetValue(@"SOFTWARE\Alririo\Live Updater", "InstalledPath", machine.ConfigDir);
+            Environment.CurrentDirectory = machine.Root;
+            Assert.Equal(List, AlririoHTTP.GetXmlData(out err));
 
-            string[] request = server.Requests().Single().Split('\n');
+            string[] request = server.Requests().Last().Split('\n');
             Assert.Equal("GET http://ws.updates.example/" + name, request[0]);
             Assert.Equal("SN: " + StandInMachine.Serial, request[1]);
             string alririo = request[2].Substring("Alririo: ".Length);
@@ -77,10 +83,25 @@ namespace SolneRen.Tests
         [Fact]
         public void GetXmlDataByModelSkuLangFetchesTheListGiven()
         {
+            Serve("ServerInfo/FR/M0/M0_OS7_FR.xml", new byte[0]);
             Serve("ServerInfo/FR/M1/M1_OS7_FR.xml", Encoding.UTF8.GetBytes(List));
             string err;
+            Assert.Equal("", AlririoHTTP.GetXmlDataByModelSkuLang("M0", "OS7", "FR", out err));
+            Assert.Equal("", err);
             Assert.Equal(List, AlririoHTTP.GetXmlDataByModelSkuLang("M1", "OS7", "FR", out err));
             Assert.Equal("", err);
+        }
+
+        [Fact]
+        public void GetXmlDataByModelSkuLangGivesTheLocalCopyOnALURC1()
+        {
+            Serve("ServerInfo/EN/M4/M4_OS7_EN.xml", new byte[0]);
+            Serve("ServerInfo/EN/M4/M4_OS7_EN.xml.alurc", Encoding.ASCII.GetBytes("1"));
+            Serve("ServerInfo/EN/M1/M1_OS7_EN.xml", Encoding.UTF8.GetBytes(List));
+            File.WriteAllText(Path.Combine(StandInMachine.DataDir, "ServerInfo_Local.xml"), "<ServerInfo>local</ServerInfo>");
+            string err;
+            Assert.Equal("<ServerInfo>local</ServerInfo>", AlririoHTTP.GetXmlDataByModelSkuLang("M4", "OS7", "EN", out err));
+            Assert.Equal(List, AlririoHTTP.GetXmlDataByModelSkuLang("M1", "OS7", "EN", out err));
         }
 
         [Fact]
@@ -120,6 +141,10 @@ namespace SolneRen.Tests
             Assert.Equal("0", err);
             Assert.Equal(data, server.Bodies().Single());
             Assert.StartsWith("POST http://ws.telemetry.example/\nSN: " + StandInMachine.Serial + "\n", server.Requests().Single());
+
+            WebRequest.DefaultWebProxy = new WebProxy("http://127.0.0.1:" + StandInServer.ClosedPort());
+            Assert.Equal(-1, AlririoHTTP.PostData("http://ws.telemetry.example/", data, out err));
+            Assert.EndsWith("Status = ConnectFailure", err);
         }
     }
 }

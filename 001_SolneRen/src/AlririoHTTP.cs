@@ -136,7 +136,7 @@ namespace SolneRen
             string szReSeq = "";
             string szUserAgentStr = BuildStr_UserAgent_V2("99.99.9999");
             string szReqType = "1";
-            string szLocalXmlInfoPath = "";
+            string szLocalXmlInfoPath = oConfig.sServerInfo;
             return GetPlatformInfo_V2(_szUrl, szUserAgentStr, _szAlririo, _szSN, szReqType, szLocalXmlInfoPath, out _szErrorMsg, out szReSeq);
         }
 
@@ -173,12 +173,11 @@ namespace SolneRen
                 return (-1);
             }
 
-            Stream sw = HttpWRequest.GetRequestStream();
-            sw.Write(_data, 0, _data.Length);
-            sw.Close();
-
             try
             {
+                using (Stream sw = HttpWRequest.GetRequestStream())
+                    sw.Write(_data, 0, _data.Length);
+
                 HttpWResponse = (HttpWebResponse)HttpWRequest.GetResponse();
             }
             catch (ProtocolViolationException ex)
@@ -306,7 +305,11 @@ namespace SolneRen
                     {
                         long contentLength = HttpWResponse.ContentLength;
                         if (0 == contentLength)
+                        {
+                            HttpWResponse.Close();
+                            HttpWResponse = null;
                             return xmlRes;
+                        }
 
                         Encoding encoding = System.Text.Encoding.UTF8;
                         Stream stream = HttpWResponse.GetResponseStream();
@@ -335,6 +338,8 @@ namespace SolneRen
                             catch (Exception ex)
                             {
                                 _szErrMsg = ex.Message.ToString() + "\r\n";
+                                HttpWResponse.Close();
+                                HttpWResponse = null;
                                 return xmlRes;
                             }
                         }
@@ -352,6 +357,8 @@ namespace SolneRen
                         if (!File.Exists(path))
                         {
                             xmlRes = string.Empty;
+                            HttpWResponse.Close();
+                            HttpWResponse = null;
                             return xmlRes;
                         }
                         FileStream fs = null;

@@ -8,6 +8,7 @@ using System.Threading;
 using System.Net;
 using Microsoft.Win32;
 using System.Net.Security;
+using System.Text.RegularExpressions;
 
 namespace SolneRen
 {
@@ -43,20 +44,20 @@ namespace SolneRen
 
         public static string ConvertBytes(ulong _lBytes)
         {
-            ulong value = 0;
+            double value = 0;
             if (_lBytes >= 1024 * 1024 * 1024)
             {
-                value = _lBytes / 1024 / 1024 / 1024;
+                value = (double)_lBytes / 1024 / 1024 / 1024;
                 return value.ToString("#0.00") + " GB";
             }
             else if (_lBytes >= 1024 * 1024)
             {
-                value = _lBytes / 1024 / 1024;
+                value = (double)_lBytes / 1024 / 1024;
                 return value.ToString("#0.00") + " MB";
             }
             else if (_lBytes >= 1024)
             {
-                value = _lBytes / 1024;
+                value = (double)_lBytes / 1024;
                 return value.ToString("#0.00") + " KB";
             }
             else
@@ -211,7 +212,7 @@ namespace SolneRen
             aFile = new FileStream(szDriverPath, FileMode.Open, FileAccess.Read);
             sr = new StreamReader(aFile);
             line = String.Empty;
-            while (sr.ReadLine() != String.Empty)
+            while (!String.IsNullOrEmpty(sr.ReadLine()))
             {
                 line = sr.ReadLine();
                 sr.Close();
@@ -273,14 +274,16 @@ namespace SolneRen
                 WebRequest req = WebRequest.Create("http://www.vendor.example/public/home.jsp");
                 req.Credentials = CredentialCache.DefaultCredentials;
                 req.Timeout = 6000;
-                WebResponse webres = req.GetResponse();
-                if (((HttpWebResponse)webres).StatusDescription == "OK")
+                using (WebResponse webres = req.GetResponse())
                 {
-                    return true;
-                }
-                else
-                {
-                    return false;
+                    if (((HttpWebResponse)webres).StatusDescription == "OK")
+                    {
+                        return true;
+                    }
+                    else
+                    {
+                        return false;
+                    }
                 }
             }
             catch (Exception)
@@ -458,7 +461,7 @@ namespace SolneRen
                 sInstalledVersion = string.Empty;
             }
 
-            return sInstalledVersion.Trim();
+            return (sInstalledVersion ?? string.Empty).Trim();
         }
 
         /// <summary>
@@ -485,7 +488,9 @@ namespace SolneRen
             }
             else
             {
-                iCharIndex = sFullCmd.LastIndexOf(".");
+                // The file's extension ends where its options begin; options may hold dots too.
+                Match mExt = Regex.Match(sFullCmd, @"\.(exe|msi|bat|cmd)( |$)", RegexOptions.IgnoreCase);
+                iCharIndex = mExt.Success ? mExt.Index : Math.Max(sFullCmd.LastIndexOf("."), 0);
                 tmp1 = sFullCmd.Substring(0, iCharIndex);
                 tmp2 = sFullCmd.Substring(iCharIndex);
             }
@@ -514,15 +519,17 @@ namespace SolneRen
                 WebRequest tmp = System.Net.WebRequest.Create(sURL);
                 tmp.Timeout = 10000;
                 tmp.Credentials = CredentialCache.DefaultCredentials;
-                WebResponse res = tmp.GetResponse();
-                if (((HttpWebResponse)res).StatusDescription == "OK")
+                using (WebResponse res = tmp.GetResponse())
                 {
-                    TimeSpan ts = DateTime.Now.Subtract(dStart);
-                    dElapsed = ts.TotalSeconds;
-                }
-                else
-                {
-                    dElapsed = 9999;
+                    if (((HttpWebResponse)res).StatusDescription == "OK")
+                    {
+                        TimeSpan ts = DateTime.Now.Subtract(dStart);
+                        dElapsed = ts.TotalSeconds;
+                    }
+                    else
+                    {
+                        dElapsed = 9999;
+                    }
                 }
 
             }
@@ -538,30 +545,19 @@ namespace SolneRen
         {
             string[] ver1 = v1.Split('.');
             string[] ver2 = v2.Split('.');
-            Int64 iVerSum1 = 0;
-            Int64 iVerSum2 = 0;
+            Int64 iVer1 = 0;
+            Int64 iVer2 = 0;
 
             if (ver1.Length != ver2.Length) return false;
-            switch (ver1.Length)
+            // Parts compare in turn: the first that differs decides.
+            for (int i = 0; i < ver1.Length; i++)
             {
-                case 4:
-                    iVerSum1 = (Convert.ToInt64(ver1[0])) * 1000 * 1000 * 1000 + (Convert.ToInt64(ver1[1])) * 100 * 100 * 100 + (Convert.ToInt64(ver1[2])) * 10 * 10 + Convert.ToInt64(ver1[3]);
-                    iVerSum2 = (Convert.ToInt64(ver2[0])) * 1000 * 1000 * 1000 + (Convert.ToInt64(ver2[1])) * 100 * 100 * 100 + (Convert.ToInt64(ver2[2])) * 10 * 10 + Convert.ToInt64(ver2[3]);
-                    break;
-                case 3:
-                    iVerSum1 = (Convert.ToInt64(ver1[0])) * 100 * 100 * 100 + (Convert.ToInt64(ver1[1])) * 10 * 10 + Convert.ToInt64(ver1[2]);
-                    iVerSum2 = (Convert.ToInt64(ver2[0])) * 100 * 100 * 100 + (Convert.ToInt64(ver2[1])) * 10 * 10 + Convert.ToInt64(ver2[2]);
-                    break;
-                case 2:
-                    iVerSum1 = (Convert.ToInt64(ver1[0])) * 10 * 10 + Convert.ToInt64(ver1[1]);
-                    iVerSum2 = (Convert.ToInt64(ver2[0])) * 10 * 10 + Convert.ToInt64(ver2[1]);
-                    break;
-                case 1:
-                    iVerSum1 = Convert.ToInt64(ver1[0]);
-                    iVerSum2 = Convert.ToInt64(ver2[0]);
+                iVer1 = Convert.ToInt64(ver1[i]);
+                iVer2 = Convert.ToInt64(ver2[i]);
+                if (iVer1 != iVer2)
                     break;
             }
-            return iVerSum1 > iVerSum2;
+            return iVer1 > iVer2;
         }
 
         public static CultureInfo stCultureInfo_enUS = new CultureInfo("en-US", false);

@@ -480,7 +480,7 @@ namespace SolneRen
             this.szDiskFreeSpace = d["FreeSpace"].ToString();
             try
             {
-                object objInstalledDir = Registry.LocalMachine.OpenSubKey(this.REG_ALU).GetValue(KEY_BASEPATH);
+                object objInstalledDir = Registry.LocalMachine.OpenSubKey(this.REG_ALU)?.GetValue(KEY_BASEPATH);
                 if (objInstalledDir != null)
                     this.sInstalledDir = objInstalledDir.ToString();
                 else
@@ -633,13 +633,13 @@ namespace SolneRen
 
             try
             {
-                object objInstalledDir = Registry.LocalMachine.OpenSubKey(REG_ALU).GetValue(KEY_BASEPATH);
+                object objInstalledDir = Registry.LocalMachine.OpenSubKey(REG_ALU)?.GetValue(KEY_BASEPATH);
                 if (objInstalledDir != null)
                     this.sInstalledDir = objInstalledDir.ToString();
                 else
                     this.sInstalledDir = Path.Combine(Environment.CurrentDirectory, ACERALU);
 
-                object objLocalVersion = Registry.LocalMachine.OpenSubKey(REG_ALU).GetValue("LocalVersion");
+                object objLocalVersion = Registry.LocalMachine.OpenSubKey(REG_ALU)?.GetValue("LocalVersion");
                 if (objLocalVersion != null && objLocalVersion.ToString() == "1")
                     bLocalXmlVersion = true;
                 this.sDataFile = Path.Combine(sInstalledDir, ALUDATA_FILE);
@@ -939,6 +939,8 @@ namespace SolneRen
             FileStream XMLfileStr = new FileStream(this.sHiddenFile, FileMode.Open, FileAccess.Read);
             StreamReader XMLstreamReader = new StreamReader(XMLfileStr);
             string xml = XMLstreamReader.ReadToEnd();
+            XMLstreamReader.Close();
+            XMLfileStr.Close();
 
             XmlDocument doc = new XmlDocument();
             doc.XmlResolver = null;
@@ -1004,7 +1006,7 @@ namespace SolneRen
                             version = Common.FormatVersion(version);
                         }
 
-                        if (version != string.Empty)
+                        if (version != string.Empty && !slUninstallGuid.ContainsKey(DisplayName.ToUpper(Common.stCultureInfo_enUS)))
                         {
                             slUninstallGuid.Add(DisplayName.ToUpper(Common.stCultureInfo_enUS), version);
                         }
@@ -1200,6 +1202,8 @@ namespace SolneRen
             FileStream XMLfileStr = new FileStream(this.sHistoryFile, FileMode.Open, FileAccess.Read);
             StreamReader XMLstreamReader = new StreamReader(XMLfileStr);
             string xml = XMLstreamReader.ReadToEnd();
+            XMLstreamReader.Close();
+            XMLfileStr.Close();
 
 
             XmlDocument doc = new XmlDocument();
@@ -1344,7 +1348,7 @@ namespace SolneRen
                 else
                     sOSType = "32";
 
-                FileStream fileStr = new FileStream(ALUDATA_FILE, FileMode.Open, FileAccess.Read);
+                FileStream fileStr = new FileStream(this.sDataFile, FileMode.Open, FileAccess.Read);
                 StreamReader streamReader = new StreamReader(fileStr);
                 string xml = streamReader.ReadToEnd();
                 streamReader.Close();
@@ -1657,7 +1661,7 @@ namespace SolneRen
         {
             try
             {
-                Registry.LocalMachine.CreateSubKey(REBOOTRUN).SetValue("ALU", Path.Combine(this.sInstalledDir, "ALU.exe") + " -r");
+                Registry.LocalMachine.CreateSubKey(REBOOTRUN).SetValue("ALU", "\"" + Path.Combine(this.sInstalledDir, "ALU.exe") + "\" -r");
             }
             catch (Exception ex)
             { }
