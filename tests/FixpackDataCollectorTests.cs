@@ -23,12 +23,20 @@ namespace SolneRen.Tests
             return "<Items>" + string.Join("|", Enumerable.Range(0, 17).Select(i => i == (int)ItemField.GUID ? guid : "field" + i)) + "</Items>";
         }
 
+        // -fpb runs as on a 32-bit Windows, without ProgramFiles(x86); -fp on a machine whose
+        // brand is the updater's BrandName, without the OEM key.
         [Theory]
         [InlineData("-fpd", "0", "FPD", "Y", "Y")]
         [InlineData("-fpb", "1705", "FPB", "N", "Y")]
         [InlineData("-fp", "1603", "FP", "N", "N")]
         public void ReportsTheInstallResult(string mode, string code, string type, string updated, string status)
         {
+            machine.ProgramFilesX86 = mode != "-fpb";
+            if (mode == "-fp")
+            {
+                Directory.Delete(Path.Combine(machine.Registry, "LocalMachine", "software", "oem"), true);
+                machine.SetValue(@"SOFTWARE\Alririo\Live Updater", "BrandName", "Alririo");
+            }
             machine.SetValue(UninstallKey, "DisplayVersion", "1.02.3600");
             File.WriteAllText(Path.Combine(StandInMachine.DataDir, "ALU_Hidden.xml"), "<Hidden>" + HiddenItem("{HIDDEN-1}") + HiddenItem("{HIDDEN-2}") + "</Hidden>");
             XmlDocument fixpack = new XmlDocument();
@@ -78,7 +86,7 @@ namespace SolneRen.Tests
         }
 
         [Fact]
-        public void DoesNothingOnAWrongCallOrWithoutTheOEMBrand()
+        public void DoesNothingOnAWrongCallOrWithoutABrand()
         {
             machine.SetValue(UninstallKey, "DisplayVersion", "1.02.3500");
             using (StandInServer server = new StandInServer(machine.Root))
@@ -87,7 +95,6 @@ namespace SolneRen.Tests
                 Assert.Equal(0, machine.Run(server.Port, "en_US.UTF-8", "-fpd", "0", "extra"));
 
                 Directory.Delete(Path.Combine(machine.Registry, "LocalMachine", "software", "oem"), true);
-                machine.SetValue(@"SOFTWARE\Alririo\Live Updater", "BrandName", "Alririo");
                 Assert.Equal(0, machine.Run(server.Port, "en_US.UTF-8", "-fpd", "0"));
 
                 Assert.Empty(server.Requests());

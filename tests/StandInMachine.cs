@@ -24,6 +24,8 @@ namespace SolneRen.Tests
         public readonly string WmiRepository;
         public readonly string ProgramFiles;
         public readonly string ConfigDir;
+        // False runs the program as on a 32-bit Windows, which sets no ProgramFiles(x86).
+        public bool ProgramFilesX86 = true;
 
         public StandInMachine()
         {
@@ -95,7 +97,8 @@ namespace SolneRen.Tests
             start.Environment["MONO_IOMAP"] = "all";
             start.Environment["MONO_REGISTRY_PATH"] = Registry;
             start.Environment["WMI_REPOSITORY"] = WmiRepository;
-            start.Environment["ProgramFiles(x86)"] = ProgramFiles;
+            if (ProgramFilesX86)
+                start.Environment["ProgramFiles(x86)"] = ProgramFiles;
             start.Environment["ProgramFiles"] = ProgramFiles;
             start.Environment["http_proxy"] = "http://127.0.0.1:" + proxyPort;
             using (Process process = Process.Start(start))

@@ -124,7 +124,7 @@ namespace FixpackDataCollector
             // save result xml for ALU main program to resend.
             try
             {
-                if (ALUVersion == string.Empty || int.Parse(ALUVersion.Replace(".", string.Empty)) < 1023500)
+                if (ALUVersion == string.Empty || new Version(ALUVersion) < new Version("1.02.3500"))
                     return;
 
                 string dataDir = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), ALUDataDir);
@@ -268,7 +268,7 @@ namespace FixpackDataCollector
                 if (regKey == null)
                     regKey = Registry.LocalMachine.OpenSubKey(RegPath_label64 + @"\" + ALUWINDOWSAPPGUID);
                 // If neither Uninstall key exists, regKey is null. The exception message then
-                // becomes the version, and the integer parse in ALUResendXml throws on it.
+                // becomes the version, and the version parse in ALUResendXml throws on it.
                 object RegValue = regKey.GetValue("DisplayVersion");
 
                 if (RegValue != null) resualt = RegValue.ToString().Trim();
@@ -354,7 +354,7 @@ namespace FixpackDataCollector
         private static string GetDatetime()
         {
             // This is local time with no zone offset, for example "2024-01-02T13:05:09".
-            return System.DateTime.Now.ToString("yyyy-MM-ddTHH:mm:ss");
+            return System.DateTime.Now.ToString("yyyy-MM-ddTHH:mm:ss", CultureInfo.InvariantCulture);
         }
 
         private static string GetLang()
@@ -416,8 +416,8 @@ namespace FixpackDataCollector
                 foreach (ManagementObject mo in moc) osskustring = mo.Properties["OperatingSystemSKU"].Value.ToString().Trim();
 
                 // ALU_Config.xml is looked for under the x86 Program Files first, falling back to
-                // Program Files. On a 32-bit OS the x86 variable is unset.
-                string dataDir = Path.Combine(Environment.GetEnvironmentVariable("ProgramFiles(x86)"), ALUDataDir);
+                // Program Files. On a 32-bit OS the x86 variable is unset, so Program Files is used.
+                string dataDir = Path.Combine(Environment.GetEnvironmentVariable("ProgramFiles(x86)") ?? Environment.GetEnvironmentVariable("ProgramFiles"), ALUDataDir);
 
                 if (!Directory.Exists(dataDir)) dataDir = Path.Combine(Environment.GetEnvironmentVariable("ProgramFiles"), ALUDataDir);
 
@@ -518,9 +518,8 @@ namespace FixpackDataCollector
             {
                 string result = string.Empty;
                 string RegPath = "SOFTWARE\\OEM\\Metadata";
-                // If the OEM key is missing, OpenSubKey returns null, and the resulting exception
-                // makes the brand empty without trying the second key.
-                object RegValue = Registry.LocalMachine.OpenSubKey(RegPath).GetValue("Brand");
+                // If the OEM key or its Brand is missing, the updater's BrandName is tried.
+                object RegValue = Registry.LocalMachine.OpenSubKey(RegPath)?.GetValue("Brand");
                 if (RegValue != null)
                 {
                     result = RegValue.ToString(); 
