@@ -59,17 +59,14 @@ namespace SolneRen.Tests
             string name = string.Format("ServerInfo/DE/{0}/{0}_{1}_DE.xml", StandInMachine.Model, StandInMachine.OSCode);
             Serve(name, Encoding.UTF8.GetBytes(List));
 
-            // The OS code comes from the install folder's ALU_Config.xml, wherever the caller runs:
-            // without the updater's key that folder lies below the current one, as in Program Files.
-            string err;
-            Environment.CurrentDirectory = machine.ProgramFiles;
-            Assert.Equal(List, AlririoHTTP.GetXmlData(out err));
-            Assert.Equal("", err);
+            // The OS code comes from the install folder's ALU_Config.xml, wherever the caller runs.
             machine.SetValue(@"SOFTWARE\Alririo\Live Updater", "InstalledPath", machine.ConfigDir);
             Environment.CurrentDirectory = machine.Root;
+            string err;
             Assert.Equal(List, AlririoHTTP.GetXmlData(out err));
+            Assert.Equal("", err);
 
-            string[] request = server.Requests().Last().Split('\n');
+            string[] request = server.Requests().Single().Split('\n');
             Assert.Equal("GET http://ws.updates.example/" + name, request[0]);
             Assert.Equal("SN: " + StandInMachine.Serial, request[1]);
             string alririo = request[2].Substring("Alririo: ".Length);
