@@ -29,7 +29,7 @@ config="$machine/Program Files/Alririo/Alririo Updater"
 mkdir -p "$config"
 reg "software/alririo/live updater" InstalledPath "$config"
 sed "s|</OSMapping_VistaHigher>|  <OS MajorMinor=\"$(uname -r | cut -d. -f1,2)\" Type=\"64\" SKU=\"48\">W10P64</OS>\n  </OSMapping_VistaHigher>|" \
-    "$top/001_SolneRen/ALU_Config.xml" > "$config/ALU_Config.xml"
+    "$top/SolneRen/ALU_Config.xml" > "$config/ALU_Config.xml"
 
 data="/usr/share/Alririo/Alririo Updater"
 mkdir -p "$data"
