@@ -2,7 +2,6 @@ using System;
 using System.Text;
 using System.Net;
 using System.IO;
-using System.Security.Cryptography;
 using Microsoft.Win32;
 
 namespace SolneRen
@@ -24,9 +23,9 @@ namespace SolneRen
         private static string BuildServerHash()
         {
             string resultHashStr = "";
-            byte[] _byte = Common.GetStringSHA1HashCode("");
+            byte[] hash = Common.GetStringSHA1HashCode("");
             
-            foreach (byte b in _byte)
+            foreach (byte b in hash)
             {
                 resultHashStr += string.Format("{0:X2}", b);
             }
@@ -37,35 +36,27 @@ namespace SolneRen
         private static string BuildUrl()
         {
             oConfig.LoadConfig(BrandName.ALRIRIO);
-            string ret = "";
-            string sDir = "";
-            string sUrl = "";
+            string sDir;
 
             if (AHKey == null || AHKey.GetValue(UAT_VALUE) == null)
                 sDir = Path.Combine("http://ws.updates.example/ServerInfo", string.Format("{0}/{1}", oConfig.sCulture_T, oConfig.sSystemModel.Trim()));
             else
                 sDir = Path.Combine("http://203.0.113.10/ServerInfo", string.Format("{0}/{1}", oConfig.sCulture_T, oConfig.sSystemModel.Trim()));
 
-            sUrl = string.Format("{0}/{1}_{2}_{3}.xml", sDir, oConfig.sSystemModel.Trim(), oConfig.GetOSCode(), oConfig.sCulture_T);
-            ret = sUrl;
-            return ret;
+            return string.Format("{0}/{1}_{2}_{3}.xml", sDir, oConfig.sSystemModel.Trim(), oConfig.GetOSCode(), oConfig.sCulture_T);
         }
 
         private static string BuildUrlByMSN(string _modelName, string _osSKU, string _lang)
         {
             oConfig.LoadConfig(BrandName.ALRIRIO);
-            string ret = "";
-            string sDir = "";
-            string sUrl = "";
+            string sDir;
 
             if (AHKey == null || AHKey.GetValue(UAT_VALUE) == null)
                 sDir = Path.Combine("http://ws.updates.example/ServerInfo", string.Format("{0}/{1}", _lang, _modelName));
             else
                 sDir = Path.Combine("http://203.0.113.10/ServerInfo", string.Format("{0}/{1}", _lang, _modelName));
 
-            sUrl = string.Format("{0}/{1}_{2}_{3}.xml", sDir, _modelName, _osSKU, _lang);
-            ret = sUrl;
-            return ret;
+            return string.Format("{0}/{1}_{2}_{3}.xml", sDir, _modelName, _osSKU, _lang);
         }
 
         private static string BuildAlririoStr(string _szSN)
@@ -79,21 +70,18 @@ namespace SolneRen
                 _szCurrentVersion = "ALU" + "_" + _szCurrentVersion;
             //Generate a random 4 bytes (8 chars) string as seed.
             Random r = new Random();
-            int max = Convert.ToInt32(0xFFFF);
-            string part1 = String.Format("{0:X4}", r.Next(max));
-            string part2 = String.Format("{0:X4}", r.Next(max));
+            string part1 = String.Format("{0:X4}", r.Next(0xFFFF));
+            string part2 = String.Format("{0:X4}", r.Next(0xFFFF));
             string firstRand = part1 + part2;
 
-            byte[] temp = Common.GetStringSHA1HashCode(_szCurrentVersion + "_1" + firstRand + "*ALU");
+            byte[] hash = Common.GetStringSHA1HashCode(_szCurrentVersion + "_1" + firstRand + "*ALU");
             //Only take the first 5 bytes of SHA1 result.
             string second = String.Empty;
             for (int i = 0; i < 5; i++)
             {
-                second += String.Format("{0:X2}", temp[i]);
+                second += String.Format("{0:X2}", hash[i]);
             }
-            string userAgentStr = String.Empty;
-            userAgentStr = _szCurrentVersion + "_1" + firstRand + second;
-            return userAgentStr;
+            return _szCurrentVersion + "_1" + firstRand + second;
         }
 
         private static string BuildStr_Alririo_V2
@@ -102,23 +90,20 @@ namespace SolneRen
             string _szSN
             )
         {
-            string ret = String.Empty;
             Random r = new Random();
-            int max = Convert.ToInt32(0xFFFF);
-            string part1 = String.Format("{0:X4}", r.Next(max));
-            string part2 = String.Format("{0:X4}", r.Next(max));
+            string part1 = String.Format("{0:X4}", r.Next(0xFFFF));
+            string part2 = String.Format("{0:X4}", r.Next(0xFFFF));
             string firstRand = part1 + part2;
             firstRand = firstRand.Substring(1);
             //Only take the first 5 bytes of SHA1 result.
-            byte[] temp = Common.GetStringSHA1HashCode("1" + _szXmlFileHash + firstRand + _szSN + "1");
+            byte[] hash = Common.GetStringSHA1HashCode("1" + _szXmlFileHash + firstRand + _szSN + "1");
             string second = String.Empty;
             for (int i = 0; i < 5; i++)
             {
-                second += String.Format("{0:X2}", temp[i]);
+                second += String.Format("{0:X2}", hash[i]);
             }
 
-            ret = "1" + _szXmlFileHash + firstRand + second;
-            return ret;
+            return "1" + _szXmlFileHash + firstRand + second;
         }
 
         public static string GetXmlData(out string _szErrorMsg)
@@ -133,7 +118,7 @@ namespace SolneRen
 
         private static string GetUpdateXml(string _szUrl, string _szAlririo, string _szSN, out string _szErrorMsg)
         {
-            string szReSeq = "";
+            string szReSeq;
             string szUserAgentStr = BuildStr_UserAgent_V2("99.99.9999");
             string szReqType = "1";
             string szLocalXmlInfoPath = oConfig.sServerInfo;
@@ -150,7 +135,6 @@ namespace SolneRen
             Uri uri = new Uri(_szUrl);
             HttpWebRequest HttpWRequest = (HttpWebRequest)WebRequest.Create(uri);
 
-            string sContecxt = string.Empty;
             _szErrMsg = string.Empty;
 
             //Begin to send POST request.
@@ -186,7 +170,7 @@ namespace SolneRen
                 if (HttpWResponse != null)
                     HttpWResponse.Close();
 
-                _szErrMsg = (ex.Message.ToString() + "\r\n");
+                _szErrMsg = ex.Message + "\r\n";
                 return (-1);
             }
             catch (System.NotSupportedException ex)
@@ -194,7 +178,7 @@ namespace SolneRen
                 if (HttpWResponse != null)
                     HttpWResponse.Close();
 
-                _szErrMsg = (ex.Message.ToString() + "\r\n");
+                _szErrMsg = ex.Message + "\r\n";
                 return (-1);
             }
             catch (WebException ex)
@@ -202,19 +186,18 @@ namespace SolneRen
                 if (HttpWResponse != null)
                     HttpWResponse.Close();
 
-                _szErrMsg = (ex.Message.ToString() + "\r\n");
+                _szErrMsg = ex.Message + "\r\n";
                 _szErrMsg += "Status = " + ex.Status;
 
                 return (-1);
             }
 
-            int res = (int)(HttpWResponse.StatusCode);
-            if (res == 200)
+            if (HttpWResponse.StatusCode == HttpStatusCode.OK)
             {
-                string javaCode = string.Empty;
-                if ((javaCode = HttpWResponse.Headers.Get("ALURC")) != null)
+                string alurc = HttpWResponse.Headers.Get("ALURC");
+                if (alurc != null)
                 {
-                    if (HttpWResponse.Headers["ALURC"] == "0")
+                    if (alurc == "0")
                         _szErrMsg = "0";
                 }
                 else
@@ -275,47 +258,43 @@ namespace SolneRen
                 //For .NET assembly, http result code 200-299 are valid. Redirect should be taken by application itself.
                 if (HttpWResponse != null)
                     HttpWResponse.Close();
-                _szErrMsg = "503 " + (ex.Message.ToString() + "\r\n");
+                _szErrMsg = "503 " + ex.Message + "\r\n";
                 return xmlRes;
             }
             catch (System.NotSupportedException ex)
             {
                 if (HttpWResponse != null)
                     HttpWResponse.Close();
-                _szErrMsg = "503 " + (ex.Message.ToString() + "\r\n");
+                _szErrMsg = "503 " + ex.Message + "\r\n";
                 return xmlRes;
             }
             catch (WebException ex)
             {
                 if (HttpWResponse != null)
                     HttpWResponse.Close();
-                _szErrMsg = (ex.Message.ToString() + "\r\n");
+                _szErrMsg = ex.Message + "\r\n";
                 _szErrMsg = "503 " + _szErrMsg + "Status = " + ex.Status;
 
                 return xmlRes;
             }
 
-            int res = (int)(HttpWResponse.StatusCode);
-            if (res == 200)
+            if (HttpWResponse.StatusCode == HttpStatusCode.OK)
             {
-                string xmlStr = string.Empty;
-                if ((xmlStr = HttpWResponse.Headers.Get("ALURC")) != null)
+                string alurc = HttpWResponse.Headers.Get("ALURC");
+                if (alurc != null)
                 {
-                    if (HttpWResponse.Headers["ALURC"] == "0" || HttpWResponse.Headers["ALURC"] == "2")
+                    if (alurc == "0" || alurc == "2")
                     {
-                        long contentLength = HttpWResponse.ContentLength;
-                        if (0 == contentLength)
+                        if (0 == HttpWResponse.ContentLength)
                         {
                             HttpWResponse.Close();
                             HttpWResponse = null;
                             return xmlRes;
                         }
 
-                        Encoding encoding = System.Text.Encoding.UTF8;
+                        Encoding encoding = Encoding.UTF8;
                         Stream stream = HttpWResponse.GetResponseStream();
                         byte[] buffer = ReadStreamToEnd(stream); //buffer = all data received from server
-                        int streamLength = buffer.Length;
-                        int strIndex = streamLength;
 
                         if (HttpWResponse.ContentEncoding.ToLower(Common.stCultureInfo_enUS) == "gzip")
                         {
@@ -324,7 +303,6 @@ namespace SolneRen
                                 MemoryStream ms = new MemoryStream(buffer);
                                 System.IO.Compression.GZipStream gzipStream = new System.IO.Compression.GZipStream(ms, System.IO.Compression.CompressionMode.Decompress);
                                 byte[] unZipBuffer = ReadStreamToEnd(gzipStream);
-                                strIndex = unZipBuffer.Length;
                                 gzipStream.Close();
                                 if (unZipBuffer.Length >= 3 && unZipBuffer[0] == 0xef && unZipBuffer[1] == 0xbb)
                                 {
@@ -337,7 +315,7 @@ namespace SolneRen
                             }
                             catch (Exception ex)
                             {
-                                _szErrMsg = ex.Message.ToString() + "\r\n";
+                                _szErrMsg = ex.Message + "\r\n";
                                 HttpWResponse.Close();
                                 HttpWResponse = null;
                                 return xmlRes;
@@ -349,11 +327,10 @@ namespace SolneRen
                         }
 
                     }
-                    else if (HttpWResponse.Headers["ALURC"] == "1")
+                    else if (alurc == "1")
                     {
-                        string path;
+                        string path = _szLocalXmlInfoPath;
                         string record = string.Empty;
-                        path = _szLocalXmlInfoPath;
                         if (!File.Exists(path))
                         {
                             xmlRes = string.Empty;
@@ -382,7 +359,7 @@ namespace SolneRen
                     }
                     else  //ALURC!=0, ALURC!=1, ALURC!=2
                     {
-                        _szErrMsg = HttpWResponse.Headers["ALURC"].ToString();
+                        _szErrMsg = alurc;
                         if (_szErrMsg.Contains("302"))
                             _szReSeq = HttpWResponse.Headers["RSEQ"].ToString();
                     }
