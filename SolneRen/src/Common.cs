@@ -2,12 +2,9 @@ using System;
 using System.IO;
 using System.Text;
 using System.Security.Cryptography;
-using System.Net.NetworkInformation;
 using System.Globalization;
-using System.Threading;
 using System.Net;
 using Microsoft.Win32;
-using System.Net.Security;
 using System.Text.RegularExpressions;
 
 namespace SolneRen
@@ -424,12 +421,11 @@ namespace SolneRen
         /// </summary>
         public static byte[] GetStringSHA1HashCode(string szInString)
         {
-            ASCIIEncoding szAscii = new ASCIIEncoding();
-            byte[] baIn = szAscii.GetBytes(szInString);
+            ASCIIEncoding ascii = new ASCIIEncoding();
+            byte[] baIn = ascii.GetBytes(szInString);
             HashAlgorithm hashalgo = HashAlgorithm.Create("SHA1");
-            byte[] ResultHashByte = hashalgo.ComputeHash(baIn);
 
-            return ResultHashByte;
+            return hashalgo.ComputeHash(baIn);
         }
 
         /// <summary>
@@ -472,34 +468,34 @@ namespace SolneRen
             string sPath = string.Empty;
             sCmd = string.Empty;
             int iCharIndex = 0;
-            string tmp1 = string.Empty;
-            string tmp2 = string.Empty;
+            string sHead = string.Empty;
+            string sTail = string.Empty;
             if (sFullCmd.ToLower(stCultureInfo_enUS).Contains("pnputil.exe"))
             {
                 iCharIndex = sFullCmd.ToLower(stCultureInfo_enUS).LastIndexOf("pnputil.exe");
-                tmp1 = sFullCmd.Substring(0, iCharIndex + 11);
-                tmp2 = sFullCmd.Substring(iCharIndex + 11);
+                sHead = sFullCmd.Substring(0, iCharIndex + 11);
+                sTail = sFullCmd.Substring(iCharIndex + 11);
             }
             else if (sFullCmd.ToLower(stCultureInfo_enUS).Contains("pnputil"))
             {
                 iCharIndex = sFullCmd.ToLower(stCultureInfo_enUS).LastIndexOf("pnputil");
-                tmp1 = sFullCmd.Substring(0, iCharIndex + 7);
-                tmp2 = sFullCmd.Substring(iCharIndex + 7);
+                sHead = sFullCmd.Substring(0, iCharIndex + 7);
+                sTail = sFullCmd.Substring(iCharIndex + 7);
             }
             else
             {
                 // The file's extension ends where its options begin; options may hold dots too.
                 Match mExt = Regex.Match(sFullCmd, @"\.(exe|msi|bat|cmd)( |$)", RegexOptions.IgnoreCase);
                 iCharIndex = mExt.Success ? mExt.Index : Math.Max(sFullCmd.LastIndexOf("."), 0);
-                tmp1 = sFullCmd.Substring(0, iCharIndex);
-                tmp2 = sFullCmd.Substring(iCharIndex);
+                sHead = sFullCmd.Substring(0, iCharIndex);
+                sTail = sFullCmd.Substring(iCharIndex);
             }
 
-            if (tmp2.Contains(" "))
+            if (sTail.Contains(" "))
             {
-                iCharIndex = tmp2.IndexOf(" ");
-                sPath = tmp1 + tmp2.Substring(0, iCharIndex);
-                sCmd = tmp2.Substring(iCharIndex + 1);
+                iCharIndex = sTail.IndexOf(" ");
+                sPath = sHead + sTail.Substring(0, iCharIndex);
+                sCmd = sTail.Substring(iCharIndex + 1);
             }
             else
             {
@@ -516,10 +512,10 @@ namespace SolneRen
 
             try
             {
-                WebRequest tmp = System.Net.WebRequest.Create(sURL);
-                tmp.Timeout = 10000;
-                tmp.Credentials = CredentialCache.DefaultCredentials;
-                using (WebResponse res = tmp.GetResponse())
+                WebRequest req = WebRequest.Create(sURL);
+                req.Timeout = 10000;
+                req.Credentials = CredentialCache.DefaultCredentials;
+                using (WebResponse res = req.GetResponse())
                 {
                     if (((HttpWebResponse)res).StatusDescription == "OK")
                     {
