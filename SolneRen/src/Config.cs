@@ -1,6 +1,4 @@
 using System;
-using System.Globalization;
-using System.Threading;
 using System.Management;
 using System.IO;
 using System.Xml;
@@ -8,10 +6,8 @@ using System.Runtime.InteropServices;
 using System.Text;
 using Microsoft.Win32;
 using System.Collections;
-using System.Net.NetworkInformation;
 using System.Security.AccessControl;
 using System.Security.Principal;
-using System.Runtime.InteropServices.ComTypes;
 
 namespace SolneRen
 {
@@ -36,7 +32,7 @@ namespace SolneRen
         #endregion
 
         #region Const define
-        public const int TotoalFileds = 17;
+        public const int TotalFields = 17;
 
         private const string KEY_VERSION = "Mfg";
         private const string KEY_CLASS = "Class";
@@ -517,7 +513,6 @@ namespace SolneRen
                 Directory.CreateDirectory(this.sDownloadTmpPath);
             }
 
-            bool bCreateINI = File.Exists(this.sINIPath);
             if (File.Exists(this.sINIPath) == false)
             {
                 using (StreamWriter writer = new StreamWriter(this.sINIPath, false, Encoding.ASCII))
@@ -555,7 +550,7 @@ namespace SolneRen
             try
             {
                 StringBuilder temp = new StringBuilder(255);
-                int i = GetPrivateProfileString("TIMER", "CheckPeriodInDays", "Error", temp, 255, this.sINIPath);
+                GetPrivateProfileString("TIMER", "CheckPeriodInDays", "Error", temp, 255, this.sINIPath);
                 this.sAutoUpdate = temp.ToString();
                 this.sOriAutoUpdate = temp.ToString();
                 if (sAutoUpdate.ToUpper( Common.stCultureInfo_enUS) == "ERROR")
@@ -688,7 +683,7 @@ namespace SolneRen
             try
             {
                 StringBuilder temp = new StringBuilder(255);
-                int i = GetPrivateProfileString("TIMER", "CheckPeriodInDays", "Error", temp, 255, this.sINIPath);
+                GetPrivateProfileString("TIMER", "CheckPeriodInDays", "Error", temp, 255, this.sINIPath);
                 this.sAutoUpdate = temp.ToString();
                 this.sOriAutoUpdate = temp.ToString();
                 if (sAutoUpdate.ToUpper( Common.stCultureInfo_enUS) == "ERROR")
@@ -989,11 +984,11 @@ namespace SolneRen
                     {
                         continue;
                     }
-                    string[] HwIdArray = rk[j].GetSubKeyNames();
+                    string[] saKeyNames = rk[j].GetSubKeyNames();
 
-                    foreach (string DisplayName in HwIdArray)
+                    foreach (string szKeyName in saKeyNames)
                     {
-                        rkInstanceID = rk[j].OpenSubKey(DisplayName);
+                        rkInstanceID = rk[j].OpenSubKey(szKeyName);
                         string version = string.Empty;
 
                         if (rkInstanceID.GetValue("DisplayVersion") != null)
@@ -1006,9 +1001,9 @@ namespace SolneRen
                             version = Common.FormatVersion(version);
                         }
 
-                        if (version != string.Empty && !slUninstallGuid.ContainsKey(DisplayName.ToUpper(Common.stCultureInfo_enUS)))
+                        if (version != string.Empty && !slUninstallGuid.ContainsKey(szKeyName.ToUpper(Common.stCultureInfo_enUS)))
                         {
-                            slUninstallGuid.Add(DisplayName.ToUpper(Common.stCultureInfo_enUS), version);
+                            slUninstallGuid.Add(szKeyName.ToUpper(Common.stCultureInfo_enUS), version);
                         }
                     }
                 }
@@ -1028,13 +1023,12 @@ namespace SolneRen
             string szDisplayVersion = string.Empty;
             string szPublisher = string.Empty;
             ArrayList alValue = new ArrayList();
-            string sKeyInfo = string.Empty;
 
             slUninstall.Clear();
 
-            foreach (string HwID in rk.GetSubKeyNames())
+            foreach (string szKeyName in rk.GetSubKeyNames())
             {
-                rkInstanceID = rk.OpenSubKey(HwID);
+                rkInstanceID = rk.OpenSubKey(szKeyName);
                 if (rkInstanceID.GetValue("DisplayName") != null)
                     szDisplayName = rkInstanceID.GetValue("DisplayName").ToString().Trim().ToUpper(Common.stCultureInfo_enUS);
                 else
@@ -1100,11 +1094,10 @@ namespace SolneRen
             string szDisplayVersion = string.Empty;
             string szPublisher = string.Empty;
             ArrayList alValue = new ArrayList();
-            string sKeyInfo = string.Empty;
 
-            foreach (string HwID in rk.GetSubKeyNames())
+            foreach (string szKeyName in rk.GetSubKeyNames())
             {
-                rkInstanceID = rk.OpenSubKey(HwID);
+                rkInstanceID = rk.OpenSubKey(szKeyName);
                 if (rkInstanceID.GetValue("DisplayName") != null)
                     szDisplayName = rkInstanceID.GetValue("DisplayName").ToString().Trim().ToUpper(Common.stCultureInfo_enUS);
                 else
@@ -1230,7 +1223,7 @@ namespace SolneRen
 
         public string[] FindLastInHistory( ref string[] _saItemToFind)
         {
-            string[] saRet = new string[TotoalFileds];
+            string[] saRet = new string[TotalFields];
             for (int i = 0; i < g_al_HistoryRecords.Count; i++)
             {
                 string[] sa = ((HistoryRec)g_al_HistoryRecords[i]).m_saNodeInfo;
@@ -1301,7 +1294,7 @@ namespace SolneRen
             try
             {
                 StringBuilder temp = new StringBuilder(255);
-                int i = GetPrivateProfileString("TIMER", "NextTimeToLaunch", "Error", temp, 255, this.sINIPath);
+                GetPrivateProfileString("TIMER", "NextTimeToLaunch", "Error", temp, 255, this.sINIPath);
 
                 if (temp.ToString().ToUpper(Common.stCultureInfo_enUS) == "ERROR")
                     return false;
