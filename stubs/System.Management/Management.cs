@@ -1,7 +1,6 @@
 // Stand-in for WMI (System.Management): reads instances from the stand-in machine's repository,
 // the XML file named by the WMI_REPOSITORY environment variable. One element is one instance,
 // named by its class, with its properties as attributes.
-using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Xml;
