@@ -43,7 +43,7 @@ namespace FixpackDataCollector
             // field values, come out in a single language.
             Thread.CurrentThread.CurrentUICulture = new CultureInfo("en-US");
             // This is the retry budget shared by the send loops below.
-            int index = 3;
+            int triesLeft = 3;
             // Exactly two arguments are expected: the mode switch, then the install result code.
             // Any other count exits without doing anything.
             if (args.Length == 2)
@@ -63,12 +63,12 @@ namespace FixpackDataCollector
                     string sendReason = string.Empty;
                     while (true)
                     {
-                        index--;
+                        triesLeft--;
                         sendReason = SendReport(resultXml.OuterXml);
                         
-                        // At most three attempts are made, because index starts at 3 and is
+                        // At most three attempts are made, because triesLeft starts at 3 and is
                         // decremented before each send. An empty reason means the post succeeded.
-                        if (sendReason == string.Empty || index <= 0) break;
+                        if (sendReason == string.Empty || triesLeft <= 0) break;
                     }
 
                     // After every attempt has failed, the report is kept on disk for the updater
@@ -86,10 +86,10 @@ namespace FixpackDataCollector
                     string sendReason= string.Empty;
                     while (true)
                     {
-                        index--;
+                        triesLeft--;
                         sendReason = SendReport(resultXml.OuterXml);
                         
-                        if (sendReason == string.Empty || index <= 0) break;
+                        if (sendReason == string.Empty || triesLeft <= 0) break;
                     }
 
                     if (sendReason != string.Empty)
@@ -105,9 +105,9 @@ namespace FixpackDataCollector
                     string sendReason = string.Empty;
                     while (true)
                     {
-                        index--;
+                        triesLeft--;
                         sendReason = SendReport(resultXml.OuterXml);
-                        if (sendReason == string.Empty || index <= 0) break;
+                        if (sendReason == string.Empty || triesLeft <= 0) break;
                     }
 
                     if (sendReason != string.Empty)
@@ -137,10 +137,10 @@ namespace FixpackDataCollector
                     sr.Close();
                     fs.Close();
 
-                    XmlDocument oldReslutXml = new XmlDocument();
-                    oldReslutXml.LoadXml(strXml);
+                    XmlDocument oldResultXml = new XmlDocument();
+                    oldResultXml.LoadXml(strXml);
 
-                    XmlNode oldNode = oldReslutXml.DocumentElement.SelectSingleNode("AlririoLiveUpdate");
+                    XmlNode oldNode = oldResultXml.DocumentElement.SelectSingleNode("AlririoLiveUpdate");
                     XmlNode newNode = resultXml.DocumentElement.SelectSingleNode("AlririoLiveUpdate");
                     XmlNode node = resultXml.DocumentElement.SelectSingleNode("AlririoLiveUpdate").SelectSingleNode("Node");
 
@@ -233,7 +233,7 @@ namespace FixpackDataCollector
                 GetGUIDFixPackId(out fpguid, out fpid);
                 // This value and several others below may hold an exception message instead of
                 // data, because the getters return ex.Message on failure.
-                xmlChildNode.SetAttribute("HIDDEN", GetHiddenFixpackFeatureStatue());
+                xmlChildNode.SetAttribute("HIDDEN", GetHiddenFixpackFeatureStatus());
                 xmlChildNode.SetAttribute("DTMWSIP", GetDTMWSIP());
                 // Only a result code of "0" counts as updated. STATUS below also accepts "1705",
                 // so that code reports success without an update.
@@ -258,21 +258,21 @@ namespace FixpackDataCollector
 
         private static string GetALUVer()
         {
-            string resualt = string.Empty;
+            string result = string.Empty;
             try
             {
-                string RegPath_label = @"SOFTWARE\Microsoft\Windows\CurrentVersion\Uninstall";
-                string RegPath_label64 = @"SOFTWARE\WOW6432NODE\Microsoft\Windows\CurrentVersion\Uninstall";
+                string RegPath_Uninstall = @"SOFTWARE\Microsoft\Windows\CurrentVersion\Uninstall";
+                string RegPath_Uninstall64 = @"SOFTWARE\WOW6432NODE\Microsoft\Windows\CurrentVersion\Uninstall";
 
-                RegistryKey regKey = Registry.LocalMachine.OpenSubKey(RegPath_label + @"\" + ALUWINDOWSAPPGUID);
+                RegistryKey regKey = Registry.LocalMachine.OpenSubKey(RegPath_Uninstall + @"\" + ALUWINDOWSAPPGUID);
                 if (regKey == null)
-                    regKey = Registry.LocalMachine.OpenSubKey(RegPath_label64 + @"\" + ALUWINDOWSAPPGUID);
+                    regKey = Registry.LocalMachine.OpenSubKey(RegPath_Uninstall64 + @"\" + ALUWINDOWSAPPGUID);
                 // If neither Uninstall key exists, regKey is null. The exception message then
                 // becomes the version, and the version parse in ALUResendXml throws on it.
                 object RegValue = regKey.GetValue("DisplayVersion");
 
-                if (RegValue != null) resualt = RegValue.ToString().Trim();
-                return resualt;
+                if (RegValue != null) result = RegValue.ToString().Trim();
+                return result;
             }
             catch (Exception ex)
             {
@@ -289,7 +289,7 @@ namespace FixpackDataCollector
             catch (Exception ex) { return ex.Message; }
         }
 
-        private static string GetHiddenFixpackFeatureStatue()
+        private static string GetHiddenFixpackFeatureStatus()
         {
             try
             {
@@ -305,17 +305,17 @@ namespace FixpackDataCollector
                     sr.Close();
                     fs.Close();
 
-                    XmlDocument reslutXml = new XmlDocument();
-                    reslutXml.LoadXml(strXml);
+                    XmlDocument hiddenXml = new XmlDocument();
+                    hiddenXml.LoadXml(strXml);
 
-                    XmlElement root = reslutXml.DocumentElement;
-                    XmlNodeList root2 = root.GetElementsByTagName("Items");
-                    foreach (XmlNode xn in root2)
+                    XmlElement root = hiddenXml.DocumentElement;
+                    XmlNodeList items = root.GetElementsByTagName("Items");
+                    foreach (XmlNode xn in items)
                     {
                         if (strFeatureid == string.Empty)
-                            strFeatureid = xn.InnerText.Split(new Char[] { '|' })[13];
+                            strFeatureid = xn.InnerText.Split(new Char[] { '|' })[(int)ItemField.GUID];
                         else
-                            strFeatureid = strFeatureid + "," + xn.InnerText.Split(new Char[] { '|' })[13];
+                            strFeatureid = strFeatureid + "," + xn.InnerText.Split(new Char[] { '|' })[(int)ItemField.GUID];
                     }
 
                     return strFeatureid;
@@ -323,7 +323,7 @@ namespace FixpackDataCollector
 
                 return string.Empty;
             }
-            catch (Exception fsx) { return fsx.Message; }
+            catch (Exception ex) { return ex.Message; }
         }
 
         private static void GetGUIDFixPackId(out string guid, out string fixpackId)
@@ -341,10 +341,10 @@ namespace FixpackDataCollector
                 sr.Close();
                 fs.Close();
 
-                XmlDocument reslutXml = new XmlDocument();
-                reslutXml.LoadXml(strXml);
+                XmlDocument fixpackXml = new XmlDocument();
+                fixpackXml.LoadXml(strXml);
 
-                XmlElement xe = reslutXml.DocumentElement;
+                XmlElement xe = fixpackXml.DocumentElement;
                 fixpackId = xe.SelectSingleNode("ID").InnerText;
                 guid = xe.SelectSingleNode("GUID").InnerText;
             }
@@ -364,7 +364,7 @@ namespace FixpackDataCollector
                 UInt16 lang = GetUserDefaultUILanguage();
                 // The UI language ID is converted to a region, so this reports a country code such
                 // as "US" rather than a language code.
-                RegionInfo region = new RegionInfo((int)lang);
+                RegionInfo region = new RegionInfo(lang);
                 return region.TwoLetterISORegionName;
             }
             catch (Exception ex)
@@ -378,7 +378,7 @@ namespace FixpackDataCollector
             // The WMI path names the local machine explicitly. These first queries sit outside the
             // try blocks, so a failure to connect propagates out to CreateResultXml, which then
             // returns null.
-            string filepath = @"\\" + Environment.MachineName + @"\root\cimv2";
+            string nameSpace = @"\\" + Environment.MachineName + @"\root\cimv2";
 
             sn = string.Empty;
             model = string.Empty;
@@ -386,7 +386,7 @@ namespace FixpackDataCollector
 
 
 
-            ManagementClass cimobject = new ManagementClass(filepath + ":Win32_ComputerSystem");
+            ManagementClass cimobject = new ManagementClass(nameSpace + ":Win32_ComputerSystem");
             ManagementObjectCollection moc = cimobject.GetInstances();
 
             try
@@ -398,7 +398,7 @@ namespace FixpackDataCollector
             {
                 model = ex.Message;
             }
-            cimobject = new ManagementClass(filepath + ":Win32_BIOS");
+            cimobject = new ManagementClass(nameSpace + ":Win32_BIOS");
             moc = cimobject.GetInstances();
             try
             {
@@ -408,7 +408,7 @@ namespace FixpackDataCollector
             {
                 sn = ex.Message;
             }
-            cimobject = new ManagementClass(filepath + ":Win32_OperatingSystem");
+            cimobject = new ManagementClass(nameSpace + ":Win32_OperatingSystem");
             moc = cimobject.GetInstances();
             try
             {
@@ -421,15 +421,15 @@ namespace FixpackDataCollector
 
                 if (!Directory.Exists(dataDir)) dataDir = Path.Combine(Environment.GetEnvironmentVariable("ProgramFiles"), ALUDataDir);
 
-                string HttpType = string.Empty;
+                string osType = string.Empty;
                 // Check whether the process is 64-bit. Otherwise, it will be 32-bit
                 if (IntPtr.Size == 8)
                 {
-                    HttpType = "64";
+                    osType = "64";
                 }
                 else
                 {
-                    HttpType = "32";
+                    osType = "32";
                 }
 
                 FileStream fs = new FileStream(dataDir + "\\" + ALUOSMappingXML, FileMode.Open, FileAccess.Read);
@@ -454,7 +454,7 @@ namespace FixpackDataCollector
                         // these attributes throws, and the message then becomes the SKU.
                         if (xn.Attributes["MajorMinor"].Value != null && !(xn.Attributes["MajorMinor"].Value != strMajorMinor))
                         {
-                            if (xn.Attributes["Type"].Value != null && !(xn.Attributes["Type"].Value != HttpType))
+                            if (xn.Attributes["Type"].Value != null && !(xn.Attributes["Type"].Value != osType))
                             {
                                 if (xn.Attributes["SKU"].Value != null && !(xn.Attributes["SKU"].Value != osskustring))
                                 {
@@ -493,7 +493,7 @@ namespace FixpackDataCollector
 
                     foreach (XmlNode xn in osNode.ChildNodes)
                     {
-                        if (xn.Attributes["Type"].Value != null && !(xn.Attributes["Type"].Value != HttpType))
+                        if (xn.Attributes["Type"].Value != null && !(xn.Attributes["Type"].Value != osType))
                         {
                             if (xn.Attributes["OS"].Value != null && !(xn.Attributes["OS"].Value != OS))
                             {
@@ -531,26 +531,26 @@ namespace FixpackDataCollector
                     if (RegValue != null)
                         result = RegValue.ToString();
                 }
-                CultureInfo iv = new CultureInfo("en-US", false);
+                CultureInfo enUS = new CultureInfo("en-US", false);
                 // The brand is matched by substring, in this order, to pick the data folder under
                 // CommonApplicationData and Program Files. Any other brand falls back to the
                 // Alririo folder.
-                if (result.ToLower(iv).Contains("gate"))
+                if (result.ToLower(enUS).Contains("gate"))
                 {
                     ALUDataDir = "Gateway\\Gateway Updater";
                     ALURegPath = @"SOFTWARE\Alririo\Live Updater";
                 }
-                else if (result.ToLower(iv).Contains("pack"))
+                else if (result.ToLower(enUS).Contains("pack"))
                 {
                     ALUDataDir = "Calmelix Bell\\Calmelix Bell Updater";
                     ALURegPath = @"SOFTWARE\Alririo\Live Updater";
                 }
-                else if (result.ToLower(iv).Contains("emac"))
+                else if (result.ToLower(enUS).Contains("emac"))
                 {
                     ALUDataDir = "pelraVo\\pelraVo Updater";
                     ALURegPath = @"SOFTWARE\Alririo\Live Updater";
                 }
-                else if (result.ToLower(iv).Contains("founder"))
+                else if (result.ToLower(enUS).Contains("founder"))
                 {
                     ALUDataDir = "Founder\\Founder Updater";
                     ALURegPath = @"SOFTWARE\Alririo\Live Updater";
